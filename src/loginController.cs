@@ -214,6 +214,8 @@ namespace Digitalsign712.Controllers
                             if (log.password == user.password)
                             {
                                 result = "t";
+                                Session["mobileno"] = user.mobileno;
+                                Session["name"] = user.name;
 
                                 da.addToAuditTrail(loginid, ip, ip2);
 
@@ -427,6 +429,7 @@ namespace Digitalsign712.Controllers
             Session["loginid"] = "";
 
             System.Web.SessionState.SessionIDManager manager = new System.Web.SessionState.SessionIDManager();
+            manager.Initialize();
             string oldId = manager.CreateSessionID(System.Web.HttpContext.Current);
             string actualSessionId = System.Web.HttpContext.Current.Session.SessionID;
             bool IsAdd = false; bool IsRedir = false;
@@ -499,6 +502,11 @@ namespace Digitalsign712.Controllers
 
 
 
+
+        public ActionResult Error()
+        {
+            return View();
+        }
 
         [HttpGet]
         public ActionResult Verify712()

@@ -1,0 +1,1 @@
+<%@ Application Codebehind="Global.asax.cs" Inherits="Digitalsign712.MvcApplication" Language="C#" %>
