@@ -92,6 +92,7 @@ namespace Digitalsign712.Models
         public string Villagecode { get; set; }
         public string Villagename { get; set; }
         public string ctsono { get; set; }
+        [DisplayFormat(ConvertEmptyStringToNull = false)]
         public string entered_ctsono { get; set; }
     }
 
