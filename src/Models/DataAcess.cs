@@ -268,6 +268,7 @@ namespace Digitalsign712.Models
             }, prn).FirstOrDefault() ?? new LrDrowpdownModel();
         }
 
+        // the 7/12 that user asked for last: a payment's PRN is not the PRN of that request
         public DropDownModule getSelectedValues(string prn, string loginid)
         {
             return Query("SELECT * FROM user_selection WHERE login_id = @p0", r => new DropDownModule
