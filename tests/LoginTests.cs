@@ -90,12 +90,12 @@ namespace Digitalsign712.Tests
             var verified = await site.Post("/Login/Verify712", ("verificaionno", number));
             Assert.Contains("Page 1 of 1", PdfText(await site.Bytes(verified)));
 
-            var stored = "3204" + Random.Shared.NextInt64(100_000_000_000, 999_999_999_999);
-            Execute("INSERT INTO tahsil_32_04.satbara (verification_no, district_code, village_code, pin, pdf) VALUES (@p0, 32, 273280001, '8', @p1)",
-                stored, Convert.ToBase64String(issued));
+            const string stored = "2607100000000031";
             Assert.Contains("Page 1 of 1", PdfText(await site.Bytes(await site.Post("/Satbara/Verify712", ("verificaionno", stored)))));
             Assert.Equal("1", await site.Text("/Satbara/saveverificationno", ("verificationno", stored)));
-            Assert.Contains("Page 1 of 1", PdfText(await site.Bytes(await site.Get("/Satbara/VerifyDoc"))));
+            var doc = PdfText(await site.Bytes(await site.Get("/Satbara/VerifyDoc")));
+            Assert.Contains("Page 1 of 1", doc);
+            Assert.Contains($"Verification number: {stored}", doc);
 
             Assert.Contains("Please try again", await site.Text("/Login/Verify712", ("verificaionno", "3204000000000000")));
         }

@@ -13,9 +13,9 @@ namespace Digitalsign712.Tests
             $"/Satbara/LiveSatBara?dcode=27&tcode=1&ccode=272110001&survey=12&doctype=712&mob={user.Mobile}{pins}";
 
         // a user who asked for a 7/12 of that tahsil, signed in, with a paid PRN; gives the PRN
-        async Task<string> PaidUser(User user, string tahsil = "dcode=27&tcode=1&ccode=272110001")
+        async Task<string> PaidUser(User user, string tahsil = "dcode=27&tcode=1&ccode=272110001&pin=12")
         {
-            await site.Page($"/Satbara/LiveSatBara?{tahsil}&survey=12&doctype=712&mob={user.Mobile}&pin=12");
+            await site.Page($"/Satbara/LiveSatBara?{tahsil}&survey=12&doctype=712&mob={user.Mobile}");
             Assert.Equal("\"t\"", await site.SignIn(user));
             var prn = await site.Pay(500);
             await site.Post("/Satbara/PaymentSuccessful", ("encData", Paid(prn, 500)));
@@ -78,12 +78,9 @@ namespace Digitalsign712.Tests
             Assert.Equal(1, Count("SELECT count(*) FROM deface WHERE prn = @p0 AND amount = 15", prn));
 
             var other = NewUser();
-            Execute("INSERT INTO tahsil_32_04.satbara (verification_no, district_code, village_code, pin, pin1, pin2, pin3, pin4, pin5, pin6, pin7, pin8, pdf)"
-                + " VALUES (@p0, 32, 273280001, '12', '', '', '', '', '', '', '', '', @p1)",
-                "3204" + Random.Shared.NextInt64(100_000_000_000, 999_999_999_999), (string)Scalar("SELECT pdf FROM signed_satbara WHERE login_id = @p0", user.LoginId));
             var browser = new SatbaraTests();
-            await browser.PaidUser(other, "dcode=32&tcode=4&ccode=273280001");
-            Assert.StartsWith("%PDF", System.Text.Encoding.ASCII.GetString(await site.Bytes(await browser.site.Post("/Satbara/DownloadSatbara"))));
+            await browser.PaidUser(other, "dcode=32&tcode=4&ccode=273280001&pin=12");
+            Assert.Contains("Verification number: 3204100000000012", PdfText(await site.Bytes(await browser.site.Post("/Satbara/DownloadSatbara"))));
             Assert.Equal(1, Count("SELECT count(*) FROM download_history WHERE login_id = @p0 AND village_code = 273280001", other.LoginId));
         }
 

@@ -68,6 +68,31 @@ BEGIN
     END LOOP;
 END $$;
 
+-- the signed 7/12s that the tahsils of location 'old' keep: a one-page PDF, base64 as the satbara tables hold it
+CREATE OR REPLACE FUNCTION satbara_pdf(lines text[]) RETURNS text LANGUAGE plpgsql AS $$
+DECLARE
+    content text := 'BT /F1 12 Tf 72 770 Td 18 TL (' || array_to_string(lines, ') Tj T* (') || ') Tj ET';
+    objects text[] := ARRAY['<< /Type /Catalog /Pages 2 0 R >>', '<< /Type /Pages /Kids [3 0 R] /Count 1 >>',
+        '<< /Type /Page /Parent 2 0 R /MediaBox [0 0 595 842] /Resources << /Font << /F1 5 0 R >> >> /Contents 4 0 R >>',
+        format(E'<< /Length %s >>\nstream\n%s\nendstream', length(content), content),
+        '<< /Type /Font /Subtype /Type1 /BaseFont /Helvetica >>'];
+    pdf text := E'%PDF-1.4\n';
+    xref text := E'xref\n0 6\n0000000000 65535 f \n';
+BEGIN
+    FOR i IN 1..5 LOOP
+        xref := xref || lpad(length(pdf)::text, 10, '0') || E' 00000 n \n';
+        pdf := pdf || format(E'%s 0 obj\n%s\nendobj\n', i, objects[i]);
+    END LOOP;
+    pdf := pdf || xref || format(E'trailer\n<< /Size 6 /Root 1 0 R >>\nstartxref\n%s\n%%%%EOF\n', length(pdf));
+    RETURN translate(encode(convert_to(pdf, 'LATIN1'), 'base64'), E'\n', '');
+END $$;
+INSERT INTO tahsil_32_04.satbara VALUES ('3204100000000012', 32, 273280001, '12', '', '', '', '', '', '', '', '', '2026-11-02',
+    satbara_pdf(ARRAY['Village Form 7/12', 'Village: Phukta, Hinganghat, Wardha', 'Survey number: 12', 'Verification number: 3204100000000012']))
+ON CONFLICT DO NOTHING;
+INSERT INTO tahsil_26_07.satbara VALUES ('2607100000000031', 26, 272650001, '31', '', '', '', '', '', '', '', '', '2026-10-20',
+    satbara_pdf(ARRAY['Village Form 7/12', 'Village: Kanhan, Kamptee, Nagpur', 'Survey number: 31', 'Verification number: 2607100000000031']))
+ON CONFLICT DO NOTHING;
+
 -- what each paid PRN holds and what its downloads used of it
 CREATE OR REPLACE VIEW prn_balance AS
 SELECT p.prn, p.login_id, p.amount AS prn_amount,
