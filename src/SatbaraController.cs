@@ -995,7 +995,7 @@ namespace Digitalsign712.Controllers
                         TempData["distcode"] = values.distcode.ToString();
                         TempData["tahsilcode"] = values.Tahsilcode.ToString();
                         TempData["villagecode"] = values.VilID.ToString();
-                        TempData["enteredsureveyno"] = Session["enteredsureveyno"].ToString();
+                        TempData["enteredsureveyno"] = Session["surveyno"].ToString();
                         TempData["sureyno"] = values.selected_surveyno.ToString();
                         TempData["TotalOnlineUsers"] = Convert.ToString(HttpContext.Application["TotalOnlineUsers"]);
                     }
@@ -1031,7 +1031,7 @@ namespace Digitalsign712.Controllers
                         TempData["distcode"] = values.distcode.ToString();
                         TempData["tahsilcode"] = values.Tahsilcode.ToString();
                         TempData["villagecode"] = values.VilID.ToString();
-                        TempData["enteredsureveyno"] = Session["enteredsureveyno"].ToString();
+                        TempData["enteredsureveyno"] = Session["surveyno"].ToString();
                         TempData["sureyno"] = values.selected_surveyno.ToString();
                         TempData["TotalOnlineUsers"] = Convert.ToString(HttpContext.Application["TotalOnlineUsers"]);
                     }

@@ -85,6 +85,16 @@ namespace Digitalsign712.Tests
         }
 
         [Fact]
+        public async Task J14_NoDocumentShowsTheDownloadPage()
+        {
+            await PaidUser(NewUser(), "dcode=27&tcode=1&ccode=272110001");
+            Assert.Contains("id=\"message\">Incomplete<", await site.Text("/Satbara/DownloadSatbara"));
+            var browser = new SatbaraTests();
+            await browser.PaidUser(NewUser(), "dcode=32&tcode=4&ccode=273280002&pin=12");
+            Assert.Contains("Download your 7/12", await browser.site.Text("/Satbara/DownloadSatbara"));
+        }
+
+        [Fact]
         public async Task J14_NoDownloadPastThePRNsAmount()
         {
             var prn = await PaidUser(NewUser());
