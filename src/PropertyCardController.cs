@@ -197,7 +197,7 @@ namespace Digitalsign712.Controllers
 
 
             Response.BinaryWrite(lodefile);
-            return View();
+            return new EmptyResult();
         }
 
 

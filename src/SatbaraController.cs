@@ -430,6 +430,7 @@ namespace Digitalsign712.Controllers
                 Response.ContentType = "application/pdf";
                 Response.Buffer = true;
                 Response.BinaryWrite(outbytes);
+                return new EmptyResult();
             }
 
             return Json(0,JsonRequestBehavior.AllowGet);
@@ -474,7 +475,7 @@ namespace Digitalsign712.Controllers
                         Response.ContentType = "application/pdf";
                         Response.Buffer = true;
                         Response.BinaryWrite(outbytes);
-                        return View("LiveSatBara");
+                        return new EmptyResult();
                     }
                     else
                     {
@@ -604,7 +605,7 @@ namespace Digitalsign712.Controllers
                             Response.ContentType = "application/pdf";
                             Response.Buffer = true;
                             Response.BinaryWrite(outbytes1);
-                            return View("LiveSatBara");
+                            return new EmptyResult();
                         }
                         else
                         {
@@ -629,7 +630,7 @@ namespace Digitalsign712.Controllers
                             Response.ContentType = "application/pdf";
                             Response.Buffer = true;
                             Response.BinaryWrite(outbytes);
-                            return View("LiveSatBara");
+                            return new EmptyResult();
                         }
                         else
                         {
@@ -986,6 +987,7 @@ namespace Digitalsign712.Controllers
                         values.Tahsilcode = 0;
                         values.VilID = 0;
                         user.pincase = "";
+                        return new EmptyResult();
                     }
                     else
                     {
@@ -1022,6 +1024,7 @@ namespace Digitalsign712.Controllers
                         values.Tahsilcode = 0;
                         values.VilID = 0;
                         user.pincase = "";
+                        return new EmptyResult();
                     }
                     else
                     {

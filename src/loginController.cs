@@ -562,7 +562,7 @@ namespace Digitalsign712.Controllers
                             Response.ContentType = "application/pdf";
                             Response.Buffer = true;
                             Response.BinaryWrite(bytesdata);
-                            return View();
+                            return new EmptyResult();
                         }
                         else
                         {
@@ -593,7 +593,7 @@ namespace Digitalsign712.Controllers
                             Response.ContentType = "application/pdf";
                             Response.Buffer = true;
                             Response.BinaryWrite(bytesdata);
-                            return View();
+                            return new EmptyResult();
                         }
                         else
                         {   bytemessage = System.Text.UnicodeEncoding.Unicode.GetString(bytesdata);
