@@ -417,7 +417,7 @@ namespace Digitalsign712.Controllers
         [HttpGet]
         public ActionResult Download(Int64 sno, string Village_name, string documentno)
         {
-            string PdfBytearr = da.getRedownloadFilebyte(sno);
+            string PdfBytearr = da.getRedownloadFilebyte(sno, Convert.ToString(Session["loginid"]));
             byte[] outbytes = System.Convert.FromBase64String(PdfBytearr);
             MemoryStream ms = new MemoryStream(outbytes);
             StreamReader reader = new StreamReader(ms);

@@ -321,9 +321,9 @@ namespace Digitalsign712.Models
                 + " FROM (SELECT @p1 AS login_id) l LEFT JOIN user_selection s ON s.login_id = l.login_id", prn, loginid, DocumentFee);
         }
 
-        public string getRedownloadFilebyte(long sno)
+        public string getRedownloadFilebyte(long sno, string loginid)
         {
-            return Convert.ToString(Scalar("SELECT pdf FROM deface WHERE sno = @p0", sno));
+            return Convert.ToString(Scalar("SELECT pdf FROM deface WHERE sno = @p0 AND login_id = @p1", sno, loginid));
         }
 
         public List<utiliseHistoryModel> getUtilizationHistory(string loginid)
