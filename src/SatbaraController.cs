@@ -282,7 +282,8 @@ namespace Digitalsign712.Controllers
                 Session["Values"] = values;
                 string a1 = "";
                 string Schema = da.getTahsilSchema(values.Tahsilcode.ToString(), values.distcode.ToString());
-                List<LrDrowpdownModel> li1 = (List<LrDrowpdownModel>)Session["pin"];
+                LrDrowpdownModel pins = Session["pin"] as LrDrowpdownModel ?? new LrDrowpdownModel { pincase = Convert.ToString(Session["surveyno"]), pin = Convert.ToString(Session["pin"]) };
+                List<LrDrowpdownModel> li1 = new List<LrDrowpdownModel> { pins };
                 foreach (LrDrowpdownModel pin_data in li1)
                 {
                     if (pin_data.pincase == values.selected_surveyno)

@@ -39,14 +39,17 @@ namespace Digitalsign712.Tests
         public async Task J11_LiveSatBaraDownloadIsKeptAndDownloadsAgain()
         {
             var user = NewUser();
-            await site.Page(Live(user));
-            await site.Post("/Satbara/savevalue", ("distcode", "27"), ("Tahsilcode", "1"), ("VilID", "272110001"), ("selected_surveyno", "12"));
+            await site.Page($"/Satbara/LiveSatBara?dcode=32&tcode=4&ccode=273280001&survey=12&doctype=712&mob={user.Mobile}&pin=12");
+            Assert.Equal("\"2026-11-02\"", await site.Text("/Satbara/savevalue", ("distcode", "32"), ("Tahsilcode", "4"), ("VilID", "273280001"), ("selected_surveyno", "12")));
             Assert.Equal(HttpStatusCode.OK, (await site.Post("/Satbara/LiveSatBara")).StatusCode);
             Assert.Equal(1, Count("SELECT count(*) FROM download_history WHERE login_id = @p0", user.LoginId));
             var history = await site.Page("/Satbara/UtilizationHistory");
             var link = WebUtility.HtmlDecode(Regex.Match(history, "href=\"(/Satbara/Download\\?sno=[^\"]+)\"").Groups[1].Value);
-            Assert.Contains("Village_name=Wagholi&documentno=12", link);
-            Assert.Contains("Village code: 272110001", PdfText(await site.Bytes(await site.Get(link))));
+            Assert.Contains("Village_name=Phukta&documentno=12", link);
+            var download = await site.Get(link);
+            Assert.Equal("application/pdf", download.Content.Headers.ContentType.MediaType);
+            Assert.Contains("Village code: 273280001", PdfText(await site.Bytes(download)));
+            Assert.Equal("0", await (await new Site().Get(link)).Content.ReadAsStringAsync());
         }
 
         [Fact]
