@@ -158,6 +158,8 @@ namespace Digitalsign712.Controllers
 
         public ActionResult PropertyCard(FormCollection fc)
         {
+            if (Convert.ToString(Session["OTPVerified"]) != "true")
+                return View();
             DropDownModule drp = new DropDownModule();
             var lodefile = new byte[0];
             property_model prop = new property_model();
@@ -219,6 +221,8 @@ namespace Digitalsign712.Controllers
                     otp = 1000 + (int)(BitConverter.ToUInt32(buffer, 0) % 8999);
                 }
                 Session["OTPNumber"] = Convert.ToString(otp);
+                Session["OTPExpiry"] = DateTime.Now.AddMinutes(10);
+                Session["OTPTries"] = 0;
 
                 sws.smswebservice(Session["mobileno"].ToString(), "Hi " + Session["name"].ToString() + ". Your Digital Signed Property Card OTP is:" + Session["OTPNumber"].ToString(), "23", Session["ClientIP"].ToString());
                 return Json("true", JsonRequestBehavior.AllowGet);
@@ -235,15 +239,21 @@ namespace Digitalsign712.Controllers
         {
             try
             {
-                if (!string.IsNullOrEmpty(EnteredOTP) && Session["OTPNumber"].ToString() == EnteredOTP)
+                if (!string.IsNullOrEmpty(EnteredOTP) && Session["OTPNumber"].ToString() == EnteredOTP && DateTime.Now < (DateTime)Session["OTPExpiry"])
                 {
                    
                     Session["OTPNumber"] ="";
+                    Session["OTPVerified"] = "true";
 
                     return Json("true", JsonRequestBehavior.AllowGet);
                 }
                 else
+                {
+                    Session["OTPTries"] = Convert.ToInt32(Session["OTPTries"]) + 1;
+                    if ((int)Session["OTPTries"] >= 3)
+                        Session["OTPNumber"] = "";
                     return Json("false", JsonRequestBehavior.AllowGet);
+                }
             }
             catch (Exception)
             {

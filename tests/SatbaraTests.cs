@@ -22,6 +22,14 @@ namespace Digitalsign712.Tests
             return prn;
         }
 
+        // sends an OTP to the user's mobile and reads it there
+        async Task<string> Otp(User user)
+        {
+            Assert.Equal("\"true\"", await site.Text("/PropertyCard/sendOTP"));
+            var sms = File.ReadLines(Path.Combine(Root, "src", "App_Data", "sms.txt")).Last(l => l.StartsWith(user.Mobile + "\t"));
+            return Regex.Match(sms, $"Hi Test {user.LoginId}\\. Your Digital Signed Property Card OTP is:(\\d{{4}})$").Groups[1].Value;
+        }
+
         [Fact]
         public async Task J10_LiveSatBaraFetchesAndStoresTheSigned712()
         {
@@ -172,9 +180,11 @@ namespace Digitalsign712.Tests
             var cts = await site.Text("/PropertyCard/GetCTSOno", ("Villagecode", "270101"), ("entered_ctsono", "1"));
             Assert.Equal(new[] { "101", "102" }, Regex.Matches(cts, "\"ctsono\":\"(\\d+)\"").Select(m => m.Groups[1].Value));
 
-            var card = await site.Post("/PropertyCard/PropertyCard", ("ddlRegion", "1"), ("ddlPCDist", "27"), ("ddlPCOffice", "2701"),
+            Task<HttpResponseMessage> Card() => site.Post("/PropertyCard/PropertyCard", ("ddlRegion", "1"), ("ddlPCDist", "27"), ("ddlPCOffice", "2701"),
                 ("ddlvillage", "270101"), ("ddlctso", "101"), ("conformno", "Yes"), ("txt_conform_ctsono", "215"));
-            var text = PdfText(await site.Bytes(card));
+            Assert.Equal("text/html", (await Card()).Content.Headers.ContentType.MediaType);
+            Assert.Equal("\"true\"", await site.Text("/PropertyCard/verifyotp", ("EnteredOTP", await Otp(user))));
+            var text = PdfText(await site.Bytes(await Card()));
             Assert.Contains("Village: Shivajinagar", text);
             Assert.Contains("CTS number: 215", text);
             Assert.Equal("215", Scalar("SELECT ctsno FROM pc_download_history WHERE login_id = @p0", user.LoginId));
@@ -186,11 +196,15 @@ namespace Digitalsign712.Tests
             var user = NewUser();
             Assert.Equal("\"t\"", await site.SignIn(user));
             await site.Get("/PropertyCard/PropertyCard", "http://127.0.0.1:8080/");
-            Assert.Equal("\"true\"", await site.Text("/PropertyCard/sendOTP"));
-            var sms = File.ReadLines(Path.Combine(Root, "src", "App_Data", "sms.txt")).Last(l => l.StartsWith(user.Mobile + "\t"));
-            var otp = Regex.Match(sms, $"Hi Test {user.LoginId}\\. Your Digital Signed Property Card OTP is:(\\d{{4}})$").Groups[1].Value;
-            Assert.Equal("\"false\"", await site.Text("/PropertyCard/verifyotp", ("EnteredOTP", otp == "1000" ? "1001" : "1000")));
-            Assert.Equal("\"true\"", await site.Text("/PropertyCard/verifyotp", ("EnteredOTP", otp)));
+            Task<string> Verify(string otp) => site.Text("/PropertyCard/verifyotp", ("EnteredOTP", otp));
+            var otp = await Otp(user);
+            Assert.Equal("\"false\"", await Verify("0000"));
+            Assert.Equal("\"true\"", await Verify(otp));
+
+            otp = await Otp(user);
+            for (var i = 0; i < 3; i++)
+                Assert.Equal("\"false\"", await Verify("0000"));
+            Assert.Equal("\"false\"", await Verify(otp));
         }
 
         [Fact]
