@@ -68,6 +68,11 @@ namespace Digitalsign712.Tests
                 answer = await Change("Nutan", newPassword, await site.Captcha());
             Assert.Equal("\"Password Changed Successfully\"", answer);
             Assert.Equal("\"t\"", await new Site().SignIn(user, "changed"));
+
+            var guessed = NewUser();
+            for (var i = 0; i < 5; i++)
+                await site.Text("/Login/getVerifyAnswerDOB", ("Userid", guessed.LoginId), ("Useranswer", "Other"), ("Userdob", "1990-05-17"));
+            Assert.Equal("0", await site.Text("/Login/getVerifyAnswerDOB", ("Userid", guessed.LoginId), ("Useranswer", "Nutan"), ("Userdob", "1990-05-17")));
         }
 
         [Fact]

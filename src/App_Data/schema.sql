@@ -8,6 +8,7 @@ CREATE TABLE IF NOT EXISTS users (
     answer text,
     dob date
 );
+ALTER TABLE users ADD COLUMN IF NOT EXISTS answer_tries int NOT NULL DEFAULT 0;
 CREATE TABLE IF NOT EXISTS visits (visit_date text PRIMARY KEY, hits int NOT NULL);
 CREATE TABLE IF NOT EXISTS audit_trail (id serial PRIMARY KEY, login_id text, ip text, ip2 text, created timestamp DEFAULT now());
 CREATE TABLE IF NOT EXISTS session_ids (id serial PRIMARY KEY, actual_session_id text, new_session_id text, login_id text, created timestamp DEFAULT now());

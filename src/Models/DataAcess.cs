@@ -89,11 +89,12 @@ namespace Digitalsign712.Models
             return Query("SELECT question FROM users WHERE login_id = @p0", r => Text(r, "question"), search.Userid).FirstOrDefault();
         }
 
+        // a right answer counts only before the fifth wrong one; it sets the count back
         public int verify_AnswerDOB(UserInfoModule search)
         {
-            object found = Scalar("SELECT 1 FROM users WHERE login_id = @p0 AND answer = @p1 AND to_char(dob, 'YYYY-MM-DD') = @p2",
-                search.Userid, search.Useranswer, search.Userdob);
-            return found == null ? 0 : 1;
+            object tries = Scalar("UPDATE users SET answer_tries = CASE WHEN answer_tries < 5 AND answer = @p1 AND to_char(dob, 'YYYY-MM-DD') = @p2"
+                + " THEN 0 ELSE answer_tries + 1 END WHERE login_id = @p0 RETURNING answer_tries", search.Userid, search.Useranswer, search.Userdob);
+            return Convert.ToString(tries) == "0" ? 1 : 0;
         }
 
         // -1 when the password was changed
