@@ -28,7 +28,7 @@ namespace Digitalsign712.Controllers
         [HttpPost]
         public ActionResult EntryDetails(FormCollection fc)
         {
-            int amt = Convert.ToInt32(fc["txgt_Amount"]);          
+            int.TryParse(fc["txgt_Amount"], out int amt);
             if(amt>=1 && amt <= 1000)
             {
                 Random random = new Random();
@@ -54,6 +54,8 @@ namespace Digitalsign712.Controllers
         [HttpGet]
         public ActionResult NewPayment()
         {
+            if (Session["prnamount"] == null)
+                return RedirectToAction("EntryDetails", "Payment");
             string logID = Session["loginid"].ToString();
             PaymentModel ag = new PaymentModel();
             string ln = System.Configuration.ConfigurationManager.AppSettings.Get("mercgIdVal");

@@ -110,7 +110,8 @@ namespace Digitalsign712.Tests
         {
             var user = NewUser();
             Assert.Equal("\"t\"", await site.SignIn(user));
-            foreach (var amount in new[] { "0", "1001" })
+            Assert.Equal("/Payment/EntryDetails", (await site.Get("/Payment/NewPayment")).Headers.Location.OriginalString);
+            foreach (var amount in new[] { "0", "1001", "15.5" })
                 Assert.Contains("Enter Amount Between 15 to 1000", await site.Text("/Payment/EntryDetails", ("txgt_Amount", amount)));
             var prn = await site.Pay(500);
             Assert.Contains("|500|", Decrypt((await site.Text("/Payment/encriptData")).Trim('"')));
