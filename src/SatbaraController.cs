@@ -507,13 +507,23 @@ namespace Digitalsign712.Controllers
         {
             DropDownModule values = (DropDownModule)Session["Values"];
 
-            if (ImpersonateUser("Administrator", "203.0.113.10", "PASSWORD_PLACEHOLDER"))
+            if (ImpersonateUser(ConfigurationManager.AppSettings.Get("shareUser"), "203.0.113.10", ConfigurationManager.AppSettings.Get("sharePassword")))
             {
-                string filepath = "\\\\203.0.113.10\\cifs-04\\DSP\\MAHARASHTRA\\" + values.distname + "\\" + values.Tahsilname + "\\" + values.VillageName + "\\7_12\\" + (values.selected_surveyno).Replace("/", "#") + ".pdf";
+                try
+                {
+                    string folder = "\\\\203.0.113.10\\cifs-04\\DSP\\MAHARASHTRA\\";
+                    string filepath = folder + values.distname + "\\" + values.Tahsilname + "\\" + values.VillageName + "\\7_12\\" + (values.selected_surveyno).Replace("/", "#") + ".pdf";
 
-                string mimeType = "application/pdf";
-                byte[] btPdfAsByteArray = System.IO.File.ReadAllBytes(filepath);
-                return new FileContentResult(btPdfAsByteArray, mimeType);
+                    string mimeType = "application/pdf";
+                    if (!Path.GetFullPath(filepath).StartsWith(folder, StringComparison.OrdinalIgnoreCase))
+                        return View();
+                    byte[] btPdfAsByteArray = System.IO.File.ReadAllBytes(filepath);
+                    return new FileContentResult(btPdfAsByteArray, mimeType);
+                }
+                finally
+                {
+                    UndoImpersonation();
+                }
             }
             else
             {
