@@ -54,7 +54,7 @@ namespace Digitalsign712.Controllers
             }
             catch (Exception ex)
             {
-                return Json(ex.Message, JsonRequestBehavior.AllowGet);
+                return RedirectToAction("Error", "LogIn");
             }
         }
 
@@ -80,7 +80,7 @@ namespace Digitalsign712.Controllers
             }
             catch (Exception ex)
             {
-                return Json(ex.Message, JsonRequestBehavior.AllowGet);
+                return RedirectToAction("Error", "LogIn");
             }
         }
 
@@ -102,7 +102,7 @@ namespace Digitalsign712.Controllers
             }
             catch (Exception ex)
             {
-                return Json(ex.Message, JsonRequestBehavior.AllowGet);
+                return RedirectToAction("Error", "LogIn");
             }
         }
 
@@ -124,7 +124,7 @@ namespace Digitalsign712.Controllers
             }
             catch (Exception ex)
             {
-                return Json(ex.Message, JsonRequestBehavior.AllowGet);
+                return RedirectToAction("Error", "LogIn");
             }
         }
 

@@ -209,7 +209,8 @@ namespace Digitalsign712.Controllers
             {
                 Session["bytemsg"] = ex1.Message;
                 da.insertSuccessfailDownloadStatus(values, "", Session["ClientIP"].ToString(), Session["loginid"].ToString(), "Fail,"+ ex1.Message);
-                return RedirectToAction("LiveSatBara", "Satbara");
+                ViewData["Message"] = " पुन्हा प्रयत्न करा/Please try again.";
+                return View();
             }
             return View();
         }
@@ -545,6 +546,7 @@ namespace Digitalsign712.Controllers
 
             MemoryStream mm = new MemoryStream();
             CI.Image.Save(mm, ImageFormat.Png);
+            CI.Image.Dispose();
             mm.Seek(0, SeekOrigin.Begin);
 
             return new FileStreamResult(mm, "image/png");

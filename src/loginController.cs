@@ -168,6 +168,7 @@ namespace Digitalsign712.Controllers
             ci.GenerateImage(Session["CaptchaImageText"].ToString(), 175, 45, Color.Maroon, Color.White);
             MemoryStream ms = new MemoryStream();
             ci.Image.Save(ms, ImageFormat.Png);
+            ci.Image.Dispose();
             ms.Seek(0, SeekOrigin.Begin);
             return new FileStreamResult(ms, "image/png");
         }
@@ -414,7 +415,7 @@ namespace Digitalsign712.Controllers
                 }
             }
             catch (Exception)
-            { return Redirect("LogIn/Error"); }
+            { return RedirectToAction("Error", "LogIn"); }
             return Json(result, JsonRequestBehavior.AllowGet);
         }
 
@@ -614,7 +615,8 @@ namespace Digitalsign712.Controllers
                 return View();
             }
 
-            return Json(bytemessage, JsonRequestBehavior.AllowGet);
+            TempData["Message"] = " पुन्हा प्रयत्न करा /Please try again.";
+            return View();
         }
 
 
