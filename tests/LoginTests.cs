@@ -10,7 +10,7 @@ namespace Digitalsign712.Tests
         readonly Site site = new Site();
 
         [Fact]
-        public async Task J1_LoginPageShowsSaltCountsAndCaptcha()
+        public async Task LoginPageShowsSaltCountsAndCaptcha()
         {
             var page = await site.Page("/");
             Assert.Matches("id=\"salt\" value=\"[0-9a-f-]{18}\"", page);
@@ -21,7 +21,7 @@ namespace Digitalsign712.Tests
         }
 
         [Fact]
-        public async Task J2_SignInAnswersTFOrCAndWritesTheAudit()
+        public async Task SignInAnswersTFOrCAndWritesTheAudit()
         {
             var user = NewUser();
             Assert.Equal("\"f\"", await site.SignIn(user, "wrong"));
@@ -34,7 +34,7 @@ namespace Digitalsign712.Tests
         }
 
         [Fact]
-        public async Task J3_CountsMoveWithVisitsDownloadsAndUsers()
+        public async Task CountsMoveWithVisitsDownloadsAndUsers()
         {
             string[] counts = { "Gettodaysvisitor", "Getotalcountvisitor", "getDownloadCount", "getTodayDownloadCount", "getTodayDownloadPRCount", "getRegisterUserCount", "getPropertyCardDownloadCount" };
             async Task<long[]> Read() => await Task.WhenAll(counts.Select(async c => long.Parse(Regex.Match(await site.Text("/Login/" + c), "\\d+").Value)));
@@ -48,7 +48,7 @@ namespace Digitalsign712.Tests
         }
 
         [Fact]
-        public async Task J4_ForgotPasswordSetsANewPasswordThatSignsIn()
+        public async Task ForgotPasswordSetsANewPasswordThatSignsIn()
         {
             var user = NewUser();
             Assert.Contains("Forgot password", await site.Page("/Login/ForgotPassword"));
@@ -76,7 +76,7 @@ namespace Digitalsign712.Tests
         }
 
         [Fact]
-        public async Task J5_LogoutClearsTheSession()
+        public async Task LogoutClearsTheSession()
         {
             Assert.Equal("\"t\"", await site.SignIn(NewUser()));
             var logout = await site.Get("/Login/logout");
@@ -86,7 +86,7 @@ namespace Digitalsign712.Tests
         }
 
         [Fact]
-        public async Task J6_Verify712GivesStoredAndIssuedExtractsWithPageNumbers()
+        public async Task Verify712GivesStoredAndIssuedExtractsWithPageNumbers()
         {
             var user = NewUser();
             await site.Page($"/Satbara/LiveSatBara?dcode=27&tcode=1&ccode=272110001&survey=8&doctype=712&mob={user.Mobile}&pin=8");
@@ -106,7 +106,7 @@ namespace Digitalsign712.Tests
         }
 
         [Fact]
-        public async Task J7_PaymentIsStoredAndTheBanksAnswerShown()
+        public async Task PaymentIsStoredAndTheBanksAnswerShown()
         {
             var user = NewUser();
             Assert.Equal("\"t\"", await site.SignIn(user));
@@ -125,7 +125,7 @@ namespace Digitalsign712.Tests
         }
 
         [Fact]
-        public async Task J8_PushedResultsAreStoredAgainstTheirPRN()
+        public async Task PushedResultsAreStoredAgainstTheirPRN()
         {
             var user = NewUser();
             Assert.Equal("\"t\"", await site.SignIn(user));
@@ -138,7 +138,7 @@ namespace Digitalsign712.Tests
         }
 
         [Fact]
-        public async Task J9_DoubleVerificationAsksTheBank()
+        public async Task DoubleVerificationAsksTheBank()
         {
             Assert.Equal("\"t\"", await site.SignIn(NewUser()));
             var prn = await site.Pay(200);

@@ -31,7 +31,7 @@ namespace Digitalsign712.Tests
         }
 
         [Fact]
-        public async Task J10_LiveSatBaraFetchesAndStoresTheSigned712()
+        public async Task LiveSatBaraFetchesAndStoresTheSigned712()
         {
             var user = NewUser();
             Assert.Contains("Survey number 12 of village 272110001", await site.Page(Live(user)));
@@ -44,7 +44,7 @@ namespace Digitalsign712.Tests
         }
 
         [Fact]
-        public async Task J11_LiveSatBaraDownloadIsKeptAndDownloadsAgain()
+        public async Task LiveSatBaraDownloadIsKeptAndDownloadsAgain()
         {
             var user = NewUser();
             await site.Page($"/Satbara/LiveSatBara?dcode=32&tcode=4&ccode=273280001&survey=12&doctype=712&mob={user.Mobile}&pin=12");
@@ -61,7 +61,7 @@ namespace Digitalsign712.Tests
         }
 
         [Fact]
-        public async Task J12_MobileDownloadGivesTheStoredPdf()
+        public async Task MobileDownloadGivesTheStoredPdf()
         {
             var user = NewUser("200808839369");
             await site.Page(Live(user, "&pin=44"));
@@ -70,7 +70,7 @@ namespace Digitalsign712.Tests
         }
 
         [Fact]
-        public async Task J13_PRNsAndBalanceOfTheUser()
+        public async Task PRNsAndBalanceOfTheUser()
         {
             var prn = await PaidUser(NewUser());
             Assert.Equal($"[{{\"prn\":\"{prn}\",\"amount\":500,\"remaining\":500}}]", await site.Text("/Satbara/GetPRN"));
@@ -78,7 +78,7 @@ namespace Digitalsign712.Tests
         }
 
         [Fact]
-        public async Task J14_PaidDownloadFromTheDspServiceOrTheTahsilSchema()
+        public async Task PaidDownloadFromTheDspServiceOrTheTahsilSchema()
         {
             var user = NewUser();
             var prn = await PaidUser(user);
@@ -96,7 +96,7 @@ namespace Digitalsign712.Tests
         }
 
         [Fact]
-        public async Task J14_NoDocumentShowsTheDownloadPage()
+        public async Task NoDocumentShowsTheDownloadPage()
         {
             await PaidUser(NewUser(), "dcode=27&tcode=1&ccode=272110001");
             Assert.Contains("id=\"message\">Incomplete<", await site.Text("/Satbara/DownloadSatbara"));
@@ -106,7 +106,7 @@ namespace Digitalsign712.Tests
         }
 
         [Fact]
-        public async Task J14_NoDownloadPastThePRNsAmount()
+        public async Task NoDownloadPastThePRNsAmount()
         {
             var prn = await PaidUser(NewUser());
             Execute("INSERT INTO deface (prn, amount) VALUES (@p0, 490)", prn);
@@ -114,7 +114,7 @@ namespace Digitalsign712.Tests
         }
 
         [Fact]
-        public async Task J15_ReportReceiptAndSearchOfAPRN()
+        public async Task ReportReceiptAndSearchOfAPRN()
         {
             var prn = await PaidUser(NewUser());
             await site.Post("/Satbara/DownloadSatbara");
@@ -132,7 +132,7 @@ namespace Digitalsign712.Tests
         }
 
         [Fact]
-        public async Task J16_HistoriesTenAPageWithPagingLinks()
+        public async Task HistoriesTenAPageWithPagingLinks()
         {
             var user = NewUser();
             Assert.Equal("\"t\"", await site.SignIn(user));
@@ -154,7 +154,7 @@ namespace Digitalsign712.Tests
         }
 
         [Fact]
-        public async Task J17_CaptchaValidation()
+        public async Task CaptchaValidation()
         {
             const string letters = "ABCDEFGHJKLMNPRSTUVWXYZ23456789";
             var answer = "";
@@ -165,7 +165,7 @@ namespace Digitalsign712.Tests
         }
 
         [Fact]
-        public async Task J18_PropertyCardListsAndDownload()
+        public async Task PropertyCardListsAndDownload()
         {
             var user = NewUser();
             Assert.Equal("\"t\"", await site.SignIn(user));
@@ -191,7 +191,7 @@ namespace Digitalsign712.Tests
         }
 
         [Fact]
-        public async Task J19_OtpGoesToTheUsersMobile()
+        public async Task OtpGoesToTheUsersMobile()
         {
             var user = NewUser();
             Assert.Equal("\"t\"", await site.SignIn(user));
@@ -208,7 +208,7 @@ namespace Digitalsign712.Tests
         }
 
         [Fact]
-        public async Task J20_PlainPagesOpen()
+        public async Task PlainPagesOpen()
         {
             Assert.Contains("verification number", await site.Page("/Satbara/LiveSatBaraSign"));
             Assert.Contains("Portal statistics", await site.Page("/Satbara/satbaracount"));
