@@ -722,15 +722,15 @@ namespace Digitalsign712.Controllers
                 objps.otherdetails = UPPResponseFinalVal[6];
                 objps.merchandorderno = UPPResponseFinalVal[0];
                 da.addLog("In payment succesful", objps.merchandorderno, "8");
-                objps.statusdiscription = UPPResponseFinalVal[7];
+                objps.statusdescription = UPPResponseFinalVal[7];
                 objps.bankcode = UPPResponseFinalVal[8];
                 objps.bankreferencenumber = UPPResponseFinalVal[9];
                 da.addLog("In payment succesful", objps.bankreferencenumber, "9");
                 objps.transactiondate = UPPResponseFinalVal[10];
                 objps.country = UPPResponseFinalVal[11];
                 objps.cin = UPPResponseFinalVal[12];
-                objps.merchldval = UPPResponseFinalVal[13];
-                da.addLog("In payment succesful", objps.merchldval, "10");
+                objps.merchidval = UPPResponseFinalVal[13];
+                da.addLog("In payment succesful", objps.merchidval, "10");
                 objps.ref1 = UPPResponseFinalVal[14];
                 objps.ref2 = UPPResponseFinalVal[15];
                 objps.ref3 = UPPResponseFinalVal[16];
@@ -750,9 +750,9 @@ namespace Digitalsign712.Controllers
                 da.addLog("In payment succesful", Session["loginid"].ToString(), "13");
                 Session["pin"] = user;
 
-                objps.encriptdata = id;
-                da.addLog("In payment succesful", objps.encriptdata, "14");
-                da.InsertIntoPaymnetResponse(objps);
+                objps.encryptdata = id;
+                da.addLog("In payment succesful", objps.encryptdata, "14");
+                da.InsertIntoPaymentResponse(objps);
                 objps.prn_no = objps.merchandorderno;
                 da.addLog("In payment succesful", objps.prn_no, "15");
                 objps.message = "Received Payment of Rs." + objps.amounttobepaid + " for DHC. Total Pages-" + objps.amounttobepaid / 20 + ". PRN No:" + objps.merchandorderno + ". Do not share the PRN with anyone apart from SRO. Example Records Office.";
@@ -807,13 +807,13 @@ namespace Digitalsign712.Controllers
                 objps.paymode = UPPResponseFinalVal[5];
                 objps.otherdetails = UPPResponseFinalVal[6];
                 objps.merchandorderno = UPPResponseFinalVal[0];
-                objps.statusdiscription = UPPResponseFinalVal[7];
+                objps.statusdescription = UPPResponseFinalVal[7];
                 objps.bankcode = UPPResponseFinalVal[8];
                 objps.bankreferencenumber = UPPResponseFinalVal[9];
                 objps.transactiondate = UPPResponseFinalVal[10];
                 objps.country = UPPResponseFinalVal[11];
                 objps.cin = UPPResponseFinalVal[12];
-                objps.merchldval = UPPResponseFinalVal[13];
+                objps.merchidval = UPPResponseFinalVal[13];
                 objps.ref1 = UPPResponseFinalVal[14];
                 objps.ref2 = UPPResponseFinalVal[15];
                 objps.ref3 = UPPResponseFinalVal[16];
@@ -831,9 +831,9 @@ namespace Digitalsign712.Controllers
                 Session["loginid"] = user.loginid.ToString();
                 Session["pin"] = user;
 
-                objps.encriptdata = Request.Form["encData"];
+                objps.encryptdata = Request.Form["encData"];
 
-                da.InsertIntoPaymnetFail(objps);
+                da.InsertIntoPaymentFail(objps);
                 TempData["bankreferencenumber"] = objps.bankreferencenumber;
 
             }
@@ -890,13 +890,13 @@ namespace Digitalsign712.Controllers
                 objps.otherdetails = UPPResponseFinalVal[4];
                 objps.merchandorderno = UPPResponseFinalVal[5];
                 objps.receiptno = UPPResponseFinalVal[5];
-                objps.statusdiscription = UPPResponseFinalVal[7];
+                objps.statusdescription = UPPResponseFinalVal[7];
                 objps.bankcode = UPPResponseFinalVal[8];
                 objps.bankreferencenumber = UPPResponseFinalVal[9];
                 objps.transactiondate = UPPResponseFinalVal[10];
                 objps.country = UPPResponseFinalVal[2];
                 objps.cin = UPPResponseFinalVal[12];
-                objps.merchldval = Request.Form["merchIdVal"];
+                objps.merchidval = Request.Form["merchIdVal"];
                 objps.ref1 = UPPResponseFinalVal[13];
                 objps.ref2 = UPPResponseFinalVal[14];
                 objps.ref3 = UPPResponseFinalVal[15];
@@ -906,7 +906,7 @@ namespace Digitalsign712.Controllers
                 objps.ref7 = UPPResponseFinalVal[19];
                 objps.ref8 = UPPResponseFinalVal[20];
                 objps.ref9 = UPPResponseFinalVal[21];
-                objps.encriptdata = Request.Form["encStatusData"];
+                objps.encryptdata = Request.Form["encStatusData"];
                 if(UPPResponseFinalVal[1] == "SUCCESS")
                 {
                     da.Success_Failresponse(objps); 
@@ -993,7 +993,7 @@ namespace Digitalsign712.Controllers
                         Response.ContentType = "application/pdf";
                         Response.Buffer = true;
                         da.insertDownloadHistory(values, Session["ClientIP"].ToString(), Session["loginid"].ToString());
-                        da.insertDdefaceDetails(Session["prn"].ToString(), Session["loginid"].ToString());
+                        da.insertDefaceDetails(Session["prn"].ToString(), Session["loginid"].ToString());
 
                         Response.BinaryWrite(outbytes);
                         values.distcode = 0;
@@ -1030,7 +1030,7 @@ namespace Digitalsign712.Controllers
                         Response.ContentType = "application/pdf";
                         Response.Buffer = true;
                         da.insertDownloadHistory(values, Session["ClientIP"].ToString(), Session["loginid"].ToString());
-                        da.insertDdefaceDetails(Session["prn"].ToString(), Session["loginid"].ToString());
+                        da.insertDefaceDetails(Session["prn"].ToString(), Session["loginid"].ToString());
 
                         Response.BinaryWrite(outbytes);
                         values.distcode = 0;

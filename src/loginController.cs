@@ -225,7 +225,7 @@ namespace Digitalsign712.Controllers
                                 string actualSessionId = System.Web.HttpContext.Current.Session.SessionID;
                                 bool IsAdd = true; bool IsRedir = true;
                                 manager.SaveSessionID(System.Web.HttpContext.Current, oldId, out IsAdd, out IsRedir);
-                                da.addSessionIdVakue(actualSessionId, oldId, loginid);
+                                da.addSessionIdValue(actualSessionId, oldId, loginid);
                                 string newId = Session.SessionID;
                                 HttpContext.Application.Lock();
                                 HttpContext.Application["TotalOnlineUsers"] = (int)HttpContext.Application["TotalOnlineUsers"] - 1;
@@ -544,12 +544,12 @@ namespace Digitalsign712.Controllers
                         DSPService.DspServiceClient dspwebservice = new DSPService.DspServiceClient();
                         DSPService.DspRequestBySurvey dspifofrmationurservey1 = new DSPService.DspRequestBySurvey();
 
-                        DSPService.DspRequestByUniqueID dspifofrmationurservey = new DSPService.DspRequestByUniqueID();
+                        DSPService.DspRequestByUniqueID dspinformationbyuniqueid = new DSPService.DspRequestByUniqueID();
                         DSPService.DspResponse dspresponse = new DSPService.DspResponse();
 
-                        dspifofrmationurservey.uniqueID = verifyno.ToString();
+                        dspinformationbyuniqueid.uniqueID = verifyno.ToString();
                         byte[] bytesdata = new byte[8192];
-                        bytesdata = dspwebservice.GetDspByUniqueID(dspifofrmationurservey).dsp_data;
+                        bytesdata = dspwebservice.GetDspByUniqueID(dspinformationbyuniqueid).dsp_data;
 
                         PdfWaterMark waterpdf = new PdfWaterMark();
                         bytesdata = waterpdf.AddPageNumbersForHistory(bytesdata);
@@ -650,13 +650,13 @@ namespace Digitalsign712.Controllers
                 objps.paymode = strarr[5];
                 objps.otherdetails = strarr[6];
                 objps.merchandorderno = strarr[0];
-                objps.statusdiscription = strarr[7];
+                objps.statusdescription = strarr[7];
                 objps.bankcode = strarr[8];
                 objps.bankreferencenumber = strarr[9];
                 objps.transactiondate = strarr[10];
                 objps.country = strarr[11];
                 objps.cin = strarr[12];
-                objps.merchldval = strarr[13];
+                objps.merchidval = strarr[13];
                 objps.ref1 = strarr[14];
                 objps.ref2 = strarr[15];
                 objps.ref3 = strarr[16];
@@ -666,9 +666,9 @@ namespace Digitalsign712.Controllers
                 objps.ref7 = strarr[20];
                 objps.ref8 = strarr[21];
                 objps.ref9 = strarr[22];
-                objps.encriptdata = Request.Form["pushRespData"];
+                objps.encryptdata = Request.Form["pushRespData"];
                 objps.prn_no = objps.merchandorderno;
-                statusModel dettail = da.getPaymentStatus(objps.merchandorderno);
+                statusModel detail = da.getPaymentStatus(objps.merchandorderno);
                 da.Success_Failresponse(objps);
             }
             catch (Exception)
@@ -765,13 +765,13 @@ namespace Digitalsign712.Controllers
                 objps.paymode = strarr[11];
                 objps.otherdetails = strarr[4];
                 objps.merchandorderno = strarr[5];
-                objps.statusdiscription = strarr[7];
+                objps.statusdescription = strarr[7];
                 objps.bankcode = strarr[8];
                 objps.bankreferencenumber = strarr[9];
                 objps.transactiondate = strarr[10];
                 objps.country = strarr[2];
                 objps.cin = strarr[12];
-                objps.merchldval = Request.Form["merchIdVal"];
+                objps.merchidval = Request.Form["merchIdVal"];
                 objps.ref1 = strarr[13];
                 objps.ref2 = strarr[14];
                 objps.ref3 = strarr[15];
@@ -781,14 +781,14 @@ namespace Digitalsign712.Controllers
                 objps.ref7 = strarr[19];
                 objps.ref8 = strarr[20];
                 objps.ref9 = strarr[21];
-                objps.encriptdata = Request.Form["encStatusData"];
+                objps.encryptdata = Request.Form["encStatusData"];
                 objps.prn_no = objps.merchandorderno;
-                statusModel dettail = da.getPaymentStatus(objps.merchandorderno);
+                statusModel detail = da.getPaymentStatus(objps.merchandorderno);
 
 
                 Session["tempprn"] = objps.prn_no;
 
-                Session["templogin"] = dettail.loginid;
+                Session["templogin"] = detail.loginid;
 
 
                 da.DoubleVerificationresponse(objps);

@@ -126,7 +126,7 @@ namespace Digitalsign712.Models
             Execute("INSERT INTO audit_trail (login_id, ip, ip2) VALUES (@p0, @p1, @p2)", loginid, ip, ip2);
         }
 
-        public void addSessionIdVakue(string actualSessionId, string newSessionId, string loginid)
+        public void addSessionIdValue(string actualSessionId, string newSessionId, string loginid)
         {
             Execute("INSERT INTO session_ids (actual_session_id, new_session_id, login_id) VALUES (@p0, @p1, @p2)", actualSessionId, newSessionId, loginid);
         }
@@ -155,12 +155,12 @@ namespace Digitalsign712.Models
             Execute("INSERT INTO payment_response (prn, kind, status, amount, atrn, currency, paymode, bankcode, bank_ref, transaction_date, cin,"
                 + " status_description, encdata, ipserver) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10, @p11, @p12, @p13)",
                 ps.merchandorderno, kind, ps.status, (decimal)ps.amounttobepaid, ps.atrn, ps.currency, ps.paymode, ps.bankcode,
-                ps.bankreferencenumber, ps.transactiondate, ps.cin, ps.statusdiscription, ps.encriptdata, ps.ipserver);
+                ps.bankreferencenumber, ps.transactiondate, ps.cin, ps.statusdescription, ps.encryptdata, ps.ipserver);
         }
 
-        public void InsertIntoPaymnetResponse(PaymentSuccessModel ps) { SaveResponse("response", ps); }
+        public void InsertIntoPaymentResponse(PaymentSuccessModel ps) { SaveResponse("response", ps); }
 
-        public void InsertIntoPaymnetFail(PaymentSuccessModel ps) { SaveResponse("fail", ps); }
+        public void InsertIntoPaymentFail(PaymentSuccessModel ps) { SaveResponse("fail", ps); }
 
         public void Success_Failresponse(PaymentSuccessModel ps) { SaveResponse("push", ps); }
 
@@ -315,7 +315,7 @@ namespace Digitalsign712.Models
         }
 
         // a paid download: the document fee is taken from the PRN
-        public void insertDdefaceDetails(string prn, string loginid)
+        public void insertDefaceDetails(string prn, string loginid)
         {
             Execute("INSERT INTO deface (prn, login_id, district_code, taluka_code, village_code, survey_no, amount)"
                 + " SELECT @p0, @p1, s.district_code::int, s.taluka_code::int, s.village_code::bigint, s.survey_no, @p2"

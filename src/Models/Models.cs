@@ -42,8 +42,8 @@ namespace Digitalsign712.Models
 
     public class PaymentSuccessModel
     {
-        public string ipserver, atrn, status, currency, paymode, otherdetails, merchandorderno, statusdiscription;
-        public string bankcode, bankreferencenumber, transactiondate, country, cin, merchldval, encriptdata, prn_no, message, receiptno;
+        public string ipserver, atrn, status, currency, paymode, otherdetails, merchandorderno, statusdescription;
+        public string bankcode, bankreferencenumber, transactiondate, country, cin, merchidval, encryptdata, prn_no, message, receiptno;
         public string ref1, ref2, ref3, ref4, ref5, ref6, ref7, ref8, ref9;
         public double amounttobepaid;
     }
