@@ -27,15 +27,12 @@ namespace Digitalsign712.Controllers
         {
             try
             {
-                Guid g;
-                g = Guid.NewGuid();
-                Session["SaltStr"] = g.ToString().Substring(0, 18);
+                Session["SaltStr"] = Guid.NewGuid().ToString().Substring(0, 18);
                 ViewData["SALT"] = Session["SaltStr"];
                 TempData["TotalOnlineUsers"] = Convert.ToString(HttpContext.Application["TotalOnlineUsers"]);
 
                 string currentdate = DateTime.Now.ToString("dd-MM-yyyy");
-                DropDownModule dddropdownvisitor = new DropDownModule();
-                dddropdownvisitor = da.gettotalnumberofvisitor(currentdate, 0);
+                DropDownModule dddropdownvisitor = da.gettotalnumberofvisitor(currentdate, 0);
                 TempData["totalcountvisitor"] = dddropdownvisitor.hits;
 
 
@@ -59,9 +56,8 @@ namespace Digitalsign712.Controllers
         {
             try
             {
-                DropDownModule dddropdownvisitor = new DropDownModule();
                 string currentdate = DateTime.Now.ToString("dd-MM-yyyy");
-                dddropdownvisitor = da.gettodaysonlinevisitor(currentdate);
+                DropDownModule dddropdownvisitor = da.gettodaysonlinevisitor(currentdate);
 
                 return Json(dddropdownvisitor, JsonRequestBehavior.AllowGet);
             }
@@ -79,11 +75,8 @@ namespace Digitalsign712.Controllers
         {
             try
             {
-                DropDownModule dddropdownvisitor = new DropDownModule();
-
                 string currentdate = DateTime.Now.ToString("dd-MM-yyyy");
-                int firstFlagidO = 0;
-                dddropdownvisitor = da.gettotalnumberofvisitor(currentdate, firstFlagidO);
+                DropDownModule dddropdownvisitor = da.gettotalnumberofvisitor(currentdate, 0);
                 return Json(dddropdownvisitor, JsonRequestBehavior.AllowGet);
             }
             catch (Exception)
@@ -190,7 +183,6 @@ namespace Digitalsign712.Controllers
 
                 string loginid = Convert.ToString(log.loginId);
                 Session["loginid"] = loginid;
-                string passworrd = Convert.ToString(log.password);
 
                 if (captchaMatches(log.captch))
                 {
@@ -198,8 +190,7 @@ namespace Digitalsign712.Controllers
 
 
 
-                    List<loginModel> userList = new List<loginModel>();
-                    userList = da.verifyUser(loginid);
+                    List<loginModel> userList = da.verifyUser(loginid);
 
                     var ip = Request.UserHostAddress;
                     var ip2 = Request.UserHostAddress;
@@ -226,7 +217,6 @@ namespace Digitalsign712.Controllers
                                 bool IsAdd = true; bool IsRedir = true;
                                 manager.SaveSessionID(System.Web.HttpContext.Current, oldId, out IsAdd, out IsRedir);
                                 da.addSessionIdValue(actualSessionId, oldId, loginid);
-                                string newId = Session.SessionID;
                                 HttpContext.Application.Lock();
                                 HttpContext.Application["TotalOnlineUsers"] = (int)HttpContext.Application["TotalOnlineUsers"] - 1;
                                 HttpContext.Application.UnLock();
@@ -269,7 +259,6 @@ namespace Digitalsign712.Controllers
         [ValidateAntiForgeryToken]
         public ActionResult ForgotPassword(UserInfoModule from)
         {
-            UserInfoModule userinformation = new UserInfoModule();
             return View();
 
 
@@ -298,7 +287,6 @@ namespace Digitalsign712.Controllers
                                     {
                                         if (captchaMatches(log.Usercaptcha))
                                         {
-                                            List<UserInfoModule> userList = new List<UserInfoModule>();
 
 
 
@@ -432,7 +420,6 @@ namespace Digitalsign712.Controllers
             System.Web.SessionState.SessionIDManager manager = new System.Web.SessionState.SessionIDManager();
             manager.Initialize();
             string oldId = manager.CreateSessionID(System.Web.HttpContext.Current);
-            string actualSessionId = System.Web.HttpContext.Current.Session.SessionID;
             bool IsAdd = false; bool IsRedir = false;
             manager.SaveSessionID(System.Web.HttpContext.Current, oldId, out IsAdd, out IsRedir);
 
@@ -524,32 +511,27 @@ namespace Digitalsign712.Controllers
         {
 
             string verifyno = form["verificaionno"].ToString();
-            string bytemessage = "";
-           List<LrDrowpdownModel> taluka = new List<LrDrowpdownModel>();
             try
             {
-                if (verifyno.ToString().Trim().Length == 16)
+                if (verifyno.Trim().Length == 16)
                 {
                     string data;
                     string districtcode = string.Empty; string talukacode = string.Empty; string villagecode = string.Empty;
 
-                    string bytes = verifyno.ToString().Trim().Substring(0, 4);
+                    string bytes = verifyno.Trim().Substring(0, 4);
                     districtcode = Convert.ToInt32(bytes.Substring(0, 2)).ToString();
                     talukacode = Convert.ToInt32(bytes.Substring(2, 2)).ToString();
                     string tahsilschema = da.getTahsilSchema(talukacode.Trim(), districtcode.Trim());
-                    data = da.getVerificationFileByteArr(districtcode, tahsilschema, verifyno.ToString());
+                    data = da.getVerificationFileByteArr(districtcode, tahsilschema, verifyno);
                     if (data == "")
                     {
 
                         DSPService.DspServiceClient dspwebservice = new DSPService.DspServiceClient();
-                        DSPService.DspRequestBySurvey dspifofrmationurservey1 = new DSPService.DspRequestBySurvey();
 
                         DSPService.DspRequestByUniqueID dspinformationbyuniqueid = new DSPService.DspRequestByUniqueID();
-                        DSPService.DspResponse dspresponse = new DSPService.DspResponse();
 
-                        dspinformationbyuniqueid.uniqueID = verifyno.ToString();
-                        byte[] bytesdata = new byte[8192];
-                        bytesdata = dspwebservice.GetDspByUniqueID(dspinformationbyuniqueid).dsp_data;
+                        dspinformationbyuniqueid.uniqueID = verifyno;
+                        byte[] bytesdata = dspwebservice.GetDspByUniqueID(dspinformationbyuniqueid).dsp_data;
 
                         PdfWaterMark waterpdf = new PdfWaterMark();
                         bytesdata = waterpdf.AddPageNumbersForHistory(bytesdata);
@@ -568,7 +550,6 @@ namespace Digitalsign712.Controllers
                         else
                         {
 
-                            bytemessage = System.Text.UnicodeEncoding.Unicode.GetString(bytesdata);
                             TempData["Message"] = " पुन्हा प्रयत्न करा /Please try again.";
                             return View();
 
@@ -597,7 +578,7 @@ namespace Digitalsign712.Controllers
                             return new EmptyResult();
                         }
                         else
-                        {   bytemessage = System.Text.UnicodeEncoding.Unicode.GetString(bytesdata);
+                        {
                             TempData["Message"] = " पुन्हा प्रयत्न करा /Please try again.";
                             return View();
 
@@ -634,7 +615,6 @@ namespace Digitalsign712.Controllers
                 System.IO.StringWriter writer = new System.IO.StringWriter();
                 HttpUtility.HtmlDecode(response, writer);
                 string encResult = writer.ToString();
-                string strTemp = response.Replace('+', ' ');
                 string decResult = AES128Bit.Decrypt(encResult, key, keySize);
                 string[] strarr = decResult.Split('|');
                 for (int i = 0; i < strarr.Length; i++)
@@ -725,7 +705,6 @@ namespace Digitalsign712.Controllers
             System.IO.StringWriter writer = new System.IO.StringWriter();
             HttpUtility.HtmlDecode(response, writer);
             string encResult = writer.ToString();
-            string strTemp = response.Replace('+', ' ');
             string decResult = AES128Bit.Decrypt(encResult, key, keySize);
             string[] strarr = decResult.Split('|');
             for (int i = 0; i < strarr.Length; i++)
@@ -815,9 +794,7 @@ namespace Digitalsign712.Controllers
 
         public ActionResult ReceiptbyPRN()
         {
-            DownloadReport report = new DownloadReport();
-         
-            report = da.download_receiptbyprn(Session["tempprn"].ToString(), Session["templogin"].ToString());
+            DownloadReport report = da.download_receiptbyprn(Session["tempprn"].ToString(), Session["templogin"].ToString());
        
 
  
