@@ -72,7 +72,6 @@ namespace Digitalsign712.Controllers
         public ActionResult LiveSatBara()
         {
             string GenNum = Convert.ToString(new Random().Next(100000, 999999));
-            string chksum32Time = DateTime.Now.ToString("yy/MM/dd");
             string day = (DateTime.Now.Day).ToString("d2");
             string month =  (DateTime.Now.Month).ToString("d2");
             string prn = DateTime.Now.ToString("yy")+ month + day + GenNum;
@@ -95,8 +94,7 @@ namespace Digitalsign712.Controllers
 
             LrDrowpdownModel user = new LrDrowpdownModel();
             da.Insertintouser_details(prn, distcode, tahsilcode, villagecode, survey, doctype, mob, pin, pin1, pin2, pin3, pin4, pin5, pin6, pin7, pin8, user);
-            LrDrowpdownModel user_name = new LrDrowpdownModel();
-            user_name = da.getuserIdValue(prn);
+            LrDrowpdownModel user_name = da.getuserIdValue(prn);
             ViewData["loginid"] = Session["loginid"] = user_name.userid;
             Session["distcode"] = user_name.distcode;
             Session["Tahsilcode"] = user_name.Tahsilcode;
@@ -130,7 +128,6 @@ namespace Digitalsign712.Controllers
             values.VilID = Convert.ToInt64(Session["Villagecode"]);
             values.selected_surveyno = Convert.ToString(Session["surveyno"]);
 
-            List<LrDrowpdownModel> li = new List<LrDrowpdownModel>();
             string errmsg = "";
 
 
@@ -141,8 +138,6 @@ namespace Digitalsign712.Controllers
 
                 DspServiceClient objCDac = new DspServiceClient();
                 DspRequestBySurvey req = new DspRequestBySurvey();
-                DspRequestByUniqueID reqid = new DspRequestByUniqueID();
-                DspResponse res = new DspResponse();
 
                 req.district_code = Session["distcode"].ToString();
                 req.taluka_code = Session["Tahsilcode"].ToString();
@@ -165,9 +160,6 @@ namespace Digitalsign712.Controllers
                     errmsg = Encoding.ASCII.GetString(outbytes);
                     if (errmsg != "Incomplete")
                     {
-                        MemoryStream ms = new MemoryStream(outbytes);
-                        StreamReader reader = new StreamReader(ms);
-                        string text = reader.ReadToEnd();
                         if (signedpdfbytes.Length > 2000)
                         {
                             da.update_satbara_signedbyte(Session["loginid"].ToString(),signedpdfbytes);
@@ -180,7 +172,7 @@ namespace Digitalsign712.Controllers
                         else
                         {
                             errmsg = Encoding.ASCII.GetString(outbytes);
-                            da.insertSuccessfailDownloadStatus(values, "", Session["ClientIP"].ToString(), Session["loginid"].ToString(), "Fail Service Result=" + errmsg.ToString());
+                            da.insertSuccessfailDownloadStatus(values, "", Session["ClientIP"].ToString(), Session["loginid"].ToString(), "Fail Service Result=" + errmsg);
                             TempData["TotalOnlineUsers"] = Convert.ToString(HttpContext.Application["TotalOnlineUsers"]);
 
                             if (i < 5)
@@ -246,9 +238,7 @@ namespace Digitalsign712.Controllers
         {
             try
             {
-                List<PRNModel> li = new List<PRNModel>();
-
-                li = da.getPRN(Session["loginid"].ToString());
+                List<PRNModel> li = da.getPRN(Session["loginid"].ToString());
 
                 return Json(li, JsonRequestBehavior.AllowGet);
             }
@@ -318,14 +308,7 @@ namespace Digitalsign712.Controllers
         [HttpGet]
         public ActionResult DownloadSingle()
         {
-            FilePathName fp = new FilePathName();
-
-            string fileName = "";
-            string completePath = "";
-
-            
-
-            completePath = @"D:\DSP\MAHARASHTRA\वर्धा\हिंगणघाट\फुकटा\7_12\";
+            string completePath = @"D:\DSP\MAHARASHTRA\वर्धा\हिंगणघाट\फुकटा\7_12\";
             return File(completePath + "1.pdf", "text/plain", "1.pdf");
         }
 
@@ -339,7 +322,6 @@ namespace Digitalsign712.Controllers
             values.VilID = Convert.ToInt64(Session["Villagecode"]);
             values.selected_surveyno = Convert.ToString(Session["surveyno"]);
 
-            List<LrDrowpdownModel> li = new List<LrDrowpdownModel>();
             string errmsg = "";
 
 
@@ -350,8 +332,6 @@ namespace Digitalsign712.Controllers
 
                 DspServiceClient objCDac = new DspServiceClient();
                 DspRequestBySurvey req = new DspRequestBySurvey();
-                DspRequestByUniqueID reqid = new DspRequestByUniqueID();
-                DspResponse res = new DspResponse();
 
                 req.district_code = Session["distcode"].ToString();
                 req.taluka_code = Session["Tahsilcode"].ToString();
@@ -371,9 +351,6 @@ namespace Digitalsign712.Controllers
                 {
                     byte[] outbytes = objCDac.GetDspBySurveyNumber(req).dsp_data;
                     string signedpdfbytes = Convert.ToBase64String(outbytes);
-                    MemoryStream ms = new MemoryStream(outbytes);
-                    StreamReader reader = new StreamReader(ms);
-                    string text = reader.ReadToEnd();
 
                     if (signedpdfbytes.Length > 2000)
                     {
@@ -393,7 +370,7 @@ namespace Digitalsign712.Controllers
                     else
                     {
                         errmsg = Encoding.ASCII.GetString(outbytes);
-                        da.insertSuccessfailDownloadStatus(values, "", Session["ClientIP"].ToString(), Session["loginid"].ToString(), "Fail Service Result=" + errmsg.ToString());
+                        da.insertSuccessfailDownloadStatus(values, "", Session["ClientIP"].ToString(), Session["loginid"].ToString(), "Fail Service Result=" + errmsg);
                         TempData["Message"] = " पुन्हा प्रयत्न करा/Please try again.";
                         ViewData["Message"] = " पुन्हा प्रयत्न करा/Please try again.";
                         TempData["TotalOnlineUsers"] = Convert.ToString(HttpContext.Application["TotalOnlineUsers"]);
@@ -448,14 +425,12 @@ namespace Digitalsign712.Controllers
         public ActionResult VerifyDoc(LrDrowpdownModel village)
         {
             string errmsg = "";
-            List<LrDrowpdownModel> li = new List<LrDrowpdownModel>();
             try
             {
                 if ((Session["verificationno"].ToString().Trim()).Length == 16)
                 {
                     string districtcode = string.Empty;
                     string taluka_code = string.Empty;
-                    string ccode = string.Empty;
                     string strtransactionNo = (Session["verificationno"].ToString().Trim()).Substring(0, 4);
                     districtcode = Convert.ToInt32(strtransactionNo.Substring(0, 2)).ToString();
                     taluka_code = Convert.ToInt32(strtransactionNo.Substring(2, 2)).ToString();
@@ -482,7 +457,7 @@ namespace Digitalsign712.Controllers
                     else
                     {
                         errmsg = Encoding.Unicode.GetString(outbytes);
-                        TempData["Message"] = errmsg.ToString();
+                        TempData["Message"] = errmsg;
                         return RedirectToAction("LiveSatBara", "Satbara");
                     }
                 }
@@ -579,30 +554,26 @@ namespace Digitalsign712.Controllers
         {
             string sr = form["verificaionno"].ToString();
             string errmsg = "";
-            List<LrDrowpdownModel> li = new List<LrDrowpdownModel>();
             try
             {
                
-                if (sr.ToString().Trim().Length == 16)
+                if (sr.Trim().Length == 16)
                 {
                     string PdfBytearr;
 
                     string districtcode = string.Empty;
                     string taluka_code = string.Empty;
-                    string ccode = string.Empty;
-                    string strtransactionNo = (sr.ToString().Trim()).Substring(0, 4);
+                    string strtransactionNo = (sr.Trim()).Substring(0, 4);
                     districtcode = Convert.ToInt32(strtransactionNo.Substring(0, 2)).ToString();
                     taluka_code = Convert.ToInt32(strtransactionNo.Substring(2, 2)).ToString();
 
                     string Schema = da.getTahsilSchema(taluka_code.Trim(), districtcode.Trim());
-                    PdfBytearr = da.getVerificationFileByteArr(districtcode, Schema, sr.ToString());
+                    PdfBytearr = da.getVerificationFileByteArr(districtcode, Schema, sr);
                     if (PdfBytearr == "")
                     {
                         DspServiceClient objCDac = new DspServiceClient();
-                        DspRequestBySurvey req = new DspRequestBySurvey();
                         DspRequestByUniqueID reqid = new DspRequestByUniqueID();
-                        DspResponse res = new DspResponse();
-                        reqid.uniqueID = sr.ToString();
+                        reqid.uniqueID = sr;
                         byte[] outbytes1 = objCDac.GetDspByUniqueID(reqid).dsp_data;
                         PdfWaterMark objPdf = new PdfWaterMark();
 
@@ -701,17 +672,15 @@ namespace Digitalsign712.Controllers
                 string DecryptTrans = myWriter.ToString();
                 JVal.Replace("+", " ");
 
-                string decryptValuetest = AES128Bit.Decrypt(DecryptTrans, merchantKey, blockSize);
-                da.addLog("In payment succesful", decryptValuetest, "5");
+                string decryptValue = AES128Bit.Decrypt(DecryptTrans, merchantKey, blockSize);
+                da.addLog("In payment succesful", decryptValue, "5");
 
-                string decryptValue = decryptValuetest;
-                string Result = decryptValue;
-                string[] UPPResponseFinalVal = Result.Split('|');
+                string[] UPPResponseFinalVal = decryptValue.Split('|');
                 for (int i = 0; i < UPPResponseFinalVal.Length; i++)
                 {
                     UPPResponseFinalVal[i] = UPPResponseFinalVal[i].Trim();
                 }
-                da.addLog("In payment succesful", Result, "6");
+                da.addLog("In payment succesful", decryptValue, "6");
                 objps.ipserver = GetIPAddress();
                 objps.atrn = UPPResponseFinalVal[1];
                 objps.status = UPPResponseFinalVal[2];
@@ -741,8 +710,7 @@ namespace Digitalsign712.Controllers
                 objps.ref7 = UPPResponseFinalVal[20];
                 objps.ref8 = UPPResponseFinalVal[21];
                 objps.ref9 = UPPResponseFinalVal[22];
-                LrDrowpdownModel user;
-                user = da.getLoginid(objps.merchandorderno);
+                LrDrowpdownModel user = da.getLoginid(objps.merchandorderno);
 
                 Session["prn"] = objps.merchandorderno;
                 da.addLog("In payment succesful", Session["prn"].ToString(), "12");
@@ -788,12 +756,9 @@ namespace Digitalsign712.Controllers
                 string DecryptTrans = myWriter.ToString();
                 JVal.Replace("+", " ");
 
-                string decryptValuetest = AES128Bit.Decrypt(DecryptTrans, merchantKey, blockSize);
+                string decryptValue = AES128Bit.Decrypt(DecryptTrans, merchantKey, blockSize);
 
-                string decryptValue = decryptValuetest;
-
-                string Result = decryptValue;
-                string[] UPPResponseFinalVal = Result.Split('|');
+                string[] UPPResponseFinalVal = decryptValue.Split('|');
                 for (int i = 0; i < UPPResponseFinalVal.Length; i++)
                 {
                     UPPResponseFinalVal[i] = UPPResponseFinalVal[i].Trim();
@@ -824,8 +789,7 @@ namespace Digitalsign712.Controllers
                 objps.ref8 = UPPResponseFinalVal[21];
                 objps.ref9 = UPPResponseFinalVal[22];
 
-                LrDrowpdownModel user;
-                user = da.getLoginid(objps.merchandorderno);
+                LrDrowpdownModel user = da.getLoginid(objps.merchandorderno);
 
                 Session["prn"] = objps.merchandorderno;
                 Session["loginid"] = user.loginid.ToString();
@@ -952,9 +916,7 @@ namespace Digitalsign712.Controllers
         {
 
             Session["ClientIP"] = System.Web.HttpContext.Current.Request.ServerVariables["REMOTE_ADDR"];
-            DropDownModule values = new DropDownModule();
-            values = da.getSelectedValues(Session["prn"].ToString(), Session["loginid"].ToString());
-            List<LrDrowpdownModel> li = new List<LrDrowpdownModel>();
+            DropDownModule values = da.getSelectedValues(Session["prn"].ToString(), Session["loginid"].ToString());
             string errmsg = "";
             LrDrowpdownModel user = (LrDrowpdownModel)Session["pin"];
             try
@@ -965,8 +927,6 @@ namespace Digitalsign712.Controllers
 
                     DspServiceClient objCDac = new DspServiceClient();
                     DspRequestBySurvey req = new DspRequestBySurvey();
-                    DspRequestByUniqueID reqid = new DspRequestByUniqueID();
-                    DspResponse res = new DspResponse();
 
                     req.district_code = values.distcode.ToString();
                     req.taluka_code = values.Tahsilcode.ToString();
@@ -1005,8 +965,8 @@ namespace Digitalsign712.Controllers
                     else
                     {
                         errmsg = Encoding.ASCII.GetString(outbytes);
-                        TempData["Message"] = errmsg.ToString();
-                        ViewData["Message"] = errmsg.ToString();
+                        TempData["Message"] = errmsg;
+                        ViewData["Message"] = errmsg;
                         TempData["distcode"] = values.distcode.ToString();
                         TempData["tahsilcode"] = values.Tahsilcode.ToString();
                         TempData["villagecode"] = values.VilID.ToString();
@@ -1042,8 +1002,8 @@ namespace Digitalsign712.Controllers
                     else
                     {
                         errmsg = Encoding.Unicode.GetString(outbytes);
-                        TempData["Message"] = errmsg.ToString();
-                        ViewData["Message"] = errmsg.ToString();
+                        TempData["Message"] = errmsg;
+                        ViewData["Message"] = errmsg;
                         TempData["distcode"] = values.distcode.ToString();
                         TempData["tahsilcode"] = values.Tahsilcode.ToString();
                         TempData["villagecode"] = values.VilID.ToString();
@@ -1064,8 +1024,7 @@ namespace Digitalsign712.Controllers
         [HttpGet]
         public ActionResult Report()
         {
-            DownloadReport model = new DownloadReport();
-            model = da.download_report(Session["prn"].ToString(), Session["loginid"].ToString());
+            DownloadReport model = da.download_report(Session["prn"].ToString(), Session["loginid"].ToString());
             ViewData["prn"] = model.prn;
             ViewData["name"] = model.name;
             ViewData["mobilenumber"] = model.mobilenumber;
@@ -1086,8 +1045,7 @@ namespace Digitalsign712.Controllers
         [HttpGet]
         public ActionResult ReceiptbyPRN()
         {
-            DownloadReport model = new DownloadReport();
-            model = da.download_receiptbyprn(Session["prn"].ToString(), Session["loginid"].ToString());
+            DownloadReport model = da.download_receiptbyprn(Session["prn"].ToString(), Session["loginid"].ToString());
             ViewData["prn"] = model.prn;
             ViewData["name"] = model.name;
             ViewData["mobilenumber"] = model.mobilenumber;
@@ -1115,8 +1073,7 @@ namespace Digitalsign712.Controllers
             Session["prn"] = prn;
             String result = "f";
             Session["r"] = "f";
-            DownloadReport model = new DownloadReport();
-            model = da.download_report(Session["prn"].ToString(), Session["loginid"].ToString());
+            DownloadReport model = da.download_report(Session["prn"].ToString(), Session["loginid"].ToString());
             if (prn == model.prn.ToString())
             {
                 result = "t";    Session["r"] = "t";
@@ -1136,8 +1093,7 @@ namespace Digitalsign712.Controllers
         {
             var pageSize = 10;
 
-            var pageIndex = 1;
-            pageIndex = page.HasValue ? Convert.ToInt32(page) : 1;
+            var pageIndex = page.HasValue ? Convert.ToInt32(page) : 1;
 
             var orders = new PagedList<utiliseHistoryModel>(da.getUtilizationHistory(Session["loginid"].ToString()), pageIndex, pageSize);
 
@@ -1155,8 +1111,7 @@ namespace Digitalsign712.Controllers
         {
             var pageSize = 10;
 
-            var pageIndex = 1;
-            pageIndex = page.HasValue ? Convert.ToInt32(page) : 1;
+            var pageIndex = page.HasValue ? Convert.ToInt32(page) : 1;
 
             var orders = new PagedList<utiliseHistoryModel>(da.getPaymentDetails(Session["loginid"].ToString()), pageIndex, pageSize);
 

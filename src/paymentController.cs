@@ -33,7 +33,6 @@ namespace Digitalsign712.Controllers
             {
                 Random random = new Random();
                 var rand = Convert.ToString(random.Next(100000, 999999));
-                string TodaysDate = DateTime.Now.ToString("yy/MM/dd");
                 var day = DateTime.Now.Day.ToString("d2");
                 var month = DateTime.Now.Month.ToString("d2");
                 var year = DateTime.Now.ToString("yy");

@@ -123,8 +123,6 @@ namespace Digitalsign712.Models
         public string merchIdVal { get; set; }
     }
 
-    public class FilePathName { }
-
     public class PinModel { }
 
     public class userNameModel { }
